@@ -15,14 +15,9 @@ namespace Garlebex.AMData
     /// disposes the visitor. No connection is shared between calls. Writers wrap their work in a
     /// transaction, and most report failure through return values rather than exceptions.
     /// </summary>
-    public static class AlarmInfoManager
+    public static partial class AlarmInfoManager
     {
         #region GetChannelCache
-
-        /// <summary>
-        /// Command name to get channel cache data.
-        /// </summary>
-        private const string _cmdGetChannelCache = "GET_CHANNELCACHE";
 
         /// <summary>
         /// Get specific channel cache data by data key.
@@ -74,11 +69,6 @@ namespace Garlebex.AMData
         #endregion
 
         #region InsertLoginRecord
-
-        /// <summary>
-        /// Command name to insert a login record to alarm database.
-        /// </summary>
-        private const string _cmdInsertLoginRecord = "INS_LOGINRECORD";
 
         /// <summary>
         /// Insert a login record to alarm database.
@@ -193,11 +183,6 @@ namespace Garlebex.AMData
         #endregion
 
         #region InsertAlarm
-
-        /// <summary>
-        /// Command name to insert an alarm to alarm database.
-        /// </summary>
-        private const string _cmdInsertAlarm = "INS_ALARM";
 
         /// <summary>
         /// Insert a alarm record to alarm database.
@@ -342,11 +327,6 @@ namespace Garlebex.AMData
         #region StopAlarm
 
         /// <summary>
-        /// Command name to update data to alarm database.
-        /// </summary>
-        private const string _cmdStopAlarm = "STOP_ALARM";
-
-        /// <summary>
         /// Stop an alarm.
         /// </summary>
         /// <param name="device">Alarm device</param>
@@ -443,11 +423,6 @@ namespace Garlebex.AMData
         #region ResetTriggeredAlarms
 
         /// <summary>
-        /// Command name to reset triggered alarms.
-        /// </summary>
-        private const string _cmdResetTriggeredAlarms = "RESET_TRIGGERED_ALARMS";
-
-        /// <summary>
         /// Reset triggered alarms.
         /// </summary>
         /// <param name="device">Alarm device</param>
@@ -518,11 +493,6 @@ namespace Garlebex.AMData
         #endregion
 
         #region InsertAlarmNote
-
-        /// <summary>
-        /// Command name to update data to alarm database.
-        /// </summary>
-        private const string _cmdInsertAlarmNote = "INS_ALARM_NOTE";
 
         /// <summary>
         /// Insert an alarm note to alarm database.
@@ -667,11 +637,6 @@ namespace Garlebex.AMData
         #region InsertDeviceContact
 
         /// <summary>
-        /// Command name to update data to alarm database.
-        /// </summary>
-        private const string _cmdInsertDeviceContact = "INS_DEVICE_CONTACT";
-
-        /// <summary>
         /// Insert a device contact to alarm database.
         /// </summary>
         /// <param name="mac">Device MAC address</param>
@@ -791,11 +756,6 @@ namespace Garlebex.AMData
         #region AcknowledgeAlarm
 
         /// <summary>
-        /// Command name to acknowledge an alarm.
-        /// </summary>
-        private const string _cmdAcknowledgeAlarm = "ACKNOWLEDGE_ALARM";
-
-        /// <summary>
         /// Acknowledge an alarm.
         /// </summary>
         /// <param name="idxArray">Alarm index queue.</param>
@@ -906,11 +866,6 @@ namespace Garlebex.AMData
         #region GetAcknowledgeTime
 
         /// <summary>
-        /// Command name to get acknowledge time by specified alarm id.
-        /// </summary>
-        private const string _cmdGetAcknowledgeTime = "GET_ACKNOWLEDGETIME";
-
-        /// <summary>
         /// Get acknowledge time by specified alarm id
         /// </summary>
         /// <param name="id">Alarm ID</param>
@@ -974,11 +929,6 @@ namespace Garlebex.AMData
         #region UnacknowledgeAlarm
 
         /// <summary>
-        /// Command name to unacknowledge an alarm.
-        /// </summary>
-        private const string _cmdUnacknowledgeAlarm = "UNACKNOWLEDGE_ALARM";
-
-        /// <summary>
         /// Unacknowledge an alarm.
         /// </summary>
         /// <param name="idx">Alarm index.</param>
@@ -1039,11 +989,6 @@ namespace Garlebex.AMData
         #endregion
 
         #region UpdateSimpleData
-
-        /// <summary>
-        /// Command name to update simple data.
-        /// </summary>
-        private const string _cmdUpdateSimpleData = "UPD_SIMPLE_DATA";
 
         /// <summary>
         /// Update simple data.
@@ -1122,11 +1067,6 @@ namespace Garlebex.AMData
         #endregion
 
         #region UpdateAlarmAttachment
-
-        /// <summary>
-        /// Command name to update an alarm attachment.
-        /// </summary>
-        private const string _cmdUpdateAlarmAttachment = "UPD_ALARM_ATTACHMENT";
 
         /// <summary>
         /// Update an alarm attachment.
@@ -1225,17 +1165,6 @@ namespace Garlebex.AMData
         #endregion
 
         #region UpdateUser
-
-        /// <summary>
-        /// Command name to update a user.
-        /// </summary>
-        private const string _cmdUpdateUser = "UPD_USER";
-
-        /// <summary>
-        /// When using active directory, parameter 
-        /// password does not exist.
-        /// </summary>
-        private const string _cmdUpdateUserAD = "UPD_USER_AD";
 
         /// <summary>
         /// Update user's information.

@@ -7,25 +7,12 @@ using System.Data;
 using System.Diagnostics;
 using Garlebex.DataAccess.IDAL;
 using System.Data.Common;
-using System.Data.OleDb;
-using Garlebex.Share.V2;
 using System.Windows;
 
 namespace Garlebex.AMData
 {
-    public static class AlarmInfoManager
+    public static partial class AlarmInfoManager
     {
-        private const string _cmdGetPhoneCarriers = @"GET_PHONE_CARRIERS";
-        private const string _cmdGetPhoneCarrierByKey = @"GET_PHONE_CARRIER_BY_KEY";
-        private const string _cmdGetPhoneCarrierById = @"GET_PHONE_CARRIER_BY_ID";
-        private const string _cmdSaveTwitterInfo = @"SAVE_TWITTER_INFO";
-        private const string _cmdGetAllTwitterInfo = @"GET_ALL_TWITTER_INFO";
-        private const string _cmdGetContactByIdx = @"GET_CONTACT_BY_IDX";
-        private const string _cmdDeleteTwitterInformation = @"DEL_TWITTER_INFO";
-        private const string _cmdGetAlarmIdxByGuid = @"GET_ALARMIDX_BY_GUID";
-        private const string _cmdGetAlarmGuidByIdx = @"GET_ALARMGUID_BY_IDX";
-        private const string _cmdUpdateFilterSensorMapping = @"UPD_FILTER_SENSOR_MAPPING";
-        private const string _cmdGetFilterSensorMapping = @"GET_FILTER_SENSORS";
 
         /// <summary>
         /// Returns every carrier row, or an empty list when the query fails, since errors only

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Garlebex.AMContract.Entities
+{
+    public class AccessControlMappingConfig
+    {
+        public List<AccessControlMapping> Items { get; set; } = new List<AccessControlMapping>();
+    }
+}

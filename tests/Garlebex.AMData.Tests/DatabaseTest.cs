@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System.Data;
+using Garlebex.DataAccess.DALFactory;
+using Garlebex.DataAccess.IDAL;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Garlebex.AMData.Tests
+{
+    /// <summary>
+    /// Each test starts on empty tables of the server that db/start.sh started.
+    /// </summary>
+    public abstract class DatabaseTest
+    {
+        protected DatabaseTest()
+        {
+            DataTable tables = Query("SELECT table_name FROM information_schema.tables WHERE table_schema = 'garlebexamdb' AND table_type = 'BASE TABLE'");
+            foreach (DataRow row in tables.Rows)
+            {
+                Execute("TRUNCATE TABLE `" + row[0] + "`");
+            }
+        }
+
+        /// <summary>
+        /// Runs SQL text with its values as parameters @p0, @p1, ...
+        /// </summary>
+        protected static int Execute(string sql, params object[] values)
+        {
+            using (IComDataVisitor visitor = Prepare(values))
+            {
+                return visitor.ExecuteSQL(sql);
+            }
+        }
+
+        protected static DataTable Query(string sql, params object[] values)
+        {
+            using (IComDataVisitor visitor = Prepare(values))
+            {
+                return visitor.GetDataTable(sql);
+            }
+        }
+
+        private static IComDataVisitor Prepare(object[] values)
+        {
+            IComDataVisitor visitor = VisitorFactory.CreateComDataVisitor();
+            visitor.Initialize();
+            for (int i = 0; i < values.Length; i++)
+            {
+                var parameter = visitor.ComCommand.CreateParameter();
+                parameter.ParameterName = "@p" + i;
+                parameter.Value = values[i];
+                visitor.ComCommand.Parameters.Add(parameter);
+            }
+            visitor.OpenConnection();
+            return visitor;
+        }
+    }
+}
