@@ -64,6 +64,13 @@ CREATE TABLE alarm_attachment (
     UPDATED_AT DATETIME
 );
 
+-- For each device and level, how many of its alarms are not closed yet.
+CREATE VIEW devicealarm AS
+    SELECT DEVICE AS device, LEVEL AS AlarmLevel, COUNT(*) AS AlarmCount
+    FROM alarm_info
+    WHERE CLOSED_AT IS NULL
+    GROUP BY DEVICE, LEVEL;
+
 DELIMITER //
 
 -- Records an alarm with the database's time and a new GUID; a picture, when given, becomes the
@@ -79,6 +86,12 @@ BEGIN
     IF pATTACHMENT IS NOT NULL THEN
         INSERT INTO alarm_attachment (ALARM, PICTURE, UPDATED_AT) VALUES (pIDX, pATTACHMENT, pOCCUR_AT);
     END IF;
+END //
+
+-- Each device that has open alarms, with its highest alarm level.
+CREATE PROCEDURE GET_DEVICELEVELCOLLECTION()
+BEGIN
+    SELECT device AS DEVICE, MAX(AlarmLevel) AS LEVEL FROM devicealarm GROUP BY device;
 END //
 
 DELIMITER ;

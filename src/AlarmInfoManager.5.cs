@@ -60,10 +60,10 @@ namespace Garlebex.AMData
                 }
                 if (condition.ContainsKey("@LEVEL_ID"))
                 {
-                    // The level condition here is expected to be a dictionary, and is flattened to
-                    // text before the prefix is parsed. A value of any other type throws at the
-                    // cast.
-                    string levelId = DirectoryInfoExtensions.ToString<string, object>((Dictionary<string, object>)condition["@LEVEL_ID"]);
+                    // The level condition is either text such as "+3", as GetAlarmCount gives it, or
+                    // a dictionary such as { "+": 3 }, as GetAlarmCountForMultipleCondition gives
+                    // it, which is flattened to text before the prefix is parsed.
+                    string levelId = condition["@LEVEL_ID"] is Dictionary<string, object> ? DirectoryInfoExtensions.ToString<string, object>((Dictionary<string, object>)condition["@LEVEL_ID"]) : condition["@LEVEL_ID"].ToString();
 
                     // An optional prefix picks the comparison and the digits are the level. For
                     // example, "+3" gives ">", "-#3" gives "<=", and "3" or "=3" gives "=". Text

@@ -23,6 +23,15 @@ namespace Garlebex.AMData.Tests
         }
 
         /// <summary>
+        /// Records an alarm through InsertAlarm and returns its id.
+        /// </summary>
+        protected static int RecordAlarm(short type, short level, string device, short camera = 1, string pid = "pid", string user = "user", string description = "alarm")
+        {
+            Assert.True(AlarmInfoManager.InsertAlarm(type, level, 0, device, camera, pid, user, description, null, out int id, out _));
+            return id;
+        }
+
+        /// <summary>
         /// Runs SQL text with its values as parameters @p0, @p1, ...
         /// </summary>
         protected static int Execute(string sql, params object[] values)
