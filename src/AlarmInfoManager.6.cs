@@ -397,6 +397,7 @@ namespace Garlebex.AMData
 
                         foreach (var guid in guids)
                         {
+                            visitor.ComCommand.Parameters.Clear();
                             DbParameter parameter = visitor.ComCommand.CreateParameter();
                             parameter.ParameterName = "@pGUID";
                             parameter.DbType = DbType.String;
@@ -440,6 +441,7 @@ namespace Garlebex.AMData
 
                         foreach (var idx in idies)
                         {
+                            visitor.ComCommand.Parameters.Clear();
                             DbParameter parameter = visitor.ComCommand.CreateParameter();
                             parameter.ParameterName = "@pIDX";
                             parameter.DbType = DbType.Int32;
