@@ -32,6 +32,23 @@ namespace Garlebex.AMData.Tests
         }
 
         /// <summary>
+        /// A table with the given columns, one row for each array of values.
+        /// </summary>
+        protected static DataTable Table(string[] columns, params object[][] rows)
+        {
+            DataTable table = new DataTable();
+            foreach (string column in columns)
+            {
+                table.Columns.Add(column, typeof(object));
+            }
+            foreach (object[] row in rows)
+            {
+                table.Rows.Add(row);
+            }
+            return table;
+        }
+
+        /// <summary>
         /// Runs SQL text with its values as parameters @p0, @p1, ...
         /// </summary>
         protected static int Execute(string sql, params object[] values)
