@@ -205,6 +205,45 @@ CREATE TABLE twitter_info (
     TOKEN_SECRET VARCHAR(255)
 );
 
+-- A primary server's camera shown on a secondary one, or on a matrix.
+CREATE TABLE camera_mapping (
+    PRIMARY_SERVER VARCHAR(64) NOT NULL,
+    PRIMARY_CAMERA INT NOT NULL,
+    MATRIX_ID INT,
+    NAME VARCHAR(255),
+    SECONDARY_SERVER VARCHAR(64),
+    SECONDARY_CAMERA INT,
+    PRIMARY KEY (PRIMARY_SERVER, PRIMARY_CAMERA)
+);
+
+CREATE TABLE channel_cache (
+    DATA_KEY VARCHAR(255) NOT NULL PRIMARY KEY,
+    DATA_VALUE LONGBLOB
+);
+
+-- Card-reader endpoints, and their mappings to a server device's local id.
+CREATE TABLE access_control_endpoints (
+    idaccess_control_endpoints INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    address VARCHAR(255) NOT NULL UNIQUE,
+    name VARCHAR(255) NOT NULL
+);
+
+CREATE TABLE access_control_mapping (
+    idaccess_control_mapping INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    endpoint INT NOT NULL,
+    name VARCHAR(255),
+    server VARCHAR(64),
+    localId INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE filter_sensor (
+    idx INT NOT NULL PRIMARY KEY,
+    name VARCHAR(255),
+    filter VARCHAR(255),
+    server VARCHAR(64),
+    sensor INT
+);
+
 -- For each device and level, how many of its alarms are not closed yet.
 CREATE VIEW devicealarm AS
     SELECT DEVICE AS device, LEVEL AS AlarmLevel, COUNT(*) AS AlarmCount
@@ -765,6 +804,102 @@ END //
 CREATE PROCEDURE DEL_PROCEDURE_STEPS(IN pSTEP_ID INT)
 BEGIN
     DELETE FROM procedure_step WHERE STEP_ID = pSTEP_ID;
+END //
+
+-- pSEARCHTYPE 0 lists every mapping, 1 those to a secondary camera, 2 those to a matrix.
+CREATE PROCEDURE GET_CAMERA_MAPPINGS(IN pSEARCHTYPE INT)
+BEGIN
+    SELECT PRIMARY_SERVER, PRIMARY_CAMERA, MATRIX_ID, NAME, SECONDARY_SERVER, SECONDARY_CAMERA FROM camera_mapping
+        WHERE pSEARCHTYPE = 0 OR (pSEARCHTYPE = 1 AND SECONDARY_SERVER IS NOT NULL) OR (pSEARCHTYPE = 2 AND MATRIX_ID IS NOT NULL)
+        ORDER BY PRIMARY_SERVER, PRIMARY_CAMERA;
+END //
+
+CREATE PROCEDURE GET_SINGLE_CAMERA_MAPPING(IN pMAC VARCHAR(64), IN pCam INT)
+BEGIN
+    SELECT PRIMARY_SERVER, PRIMARY_CAMERA, MATRIX_ID, NAME, SECONDARY_SERVER, SECONDARY_CAMERA FROM camera_mapping WHERE PRIMARY_SERVER = pMAC AND PRIMARY_CAMERA = pCam;
+END //
+
+CREATE PROCEDURE UPD_CAMERA_MAPPING(IN pPRIMARY_SERVER VARCHAR(64), IN pPRIMARY_CAMERA INT, IN pMATRIX_ID INT, IN pNAME VARCHAR(255),
+    IN pSECONDARY_SERVER VARCHAR(64), IN pSECONDARY_CAMERA INT)
+BEGIN
+    INSERT INTO camera_mapping (PRIMARY_SERVER, PRIMARY_CAMERA, MATRIX_ID, NAME, SECONDARY_SERVER, SECONDARY_CAMERA)
+        VALUES (pPRIMARY_SERVER, pPRIMARY_CAMERA, pMATRIX_ID, pNAME, pSECONDARY_SERVER, pSECONDARY_CAMERA)
+        ON DUPLICATE KEY UPDATE MATRIX_ID = pMATRIX_ID, NAME = pNAME, SECONDARY_SERVER = pSECONDARY_SERVER, SECONDARY_CAMERA = pSECONDARY_CAMERA;
+END //
+
+CREATE PROCEDURE DEL_CAMERA_MAPPING(IN pPRIMARY_SERVER VARCHAR(64), IN pPRIMARY_CAMERA INT)
+BEGIN
+    DELETE FROM camera_mapping WHERE PRIMARY_SERVER = pPRIMARY_SERVER AND PRIMARY_CAMERA = pPRIMARY_CAMERA;
+END //
+
+CREATE PROCEDURE GET_CHANNELCACHE(IN pDATA_KEY VARCHAR(255))
+BEGIN
+    SELECT DATA_KEY, DATA_VALUE FROM channel_cache WHERE DATA_KEY = pDATA_KEY;
+END //
+
+CREATE PROCEDURE UPD_CHANNELCACHE(IN pDATA_KEY VARCHAR(255), IN pDATA_VALUE LONGBLOB)
+BEGIN
+    INSERT INTO channel_cache (DATA_KEY, DATA_VALUE) VALUES (pDATA_KEY, pDATA_VALUE) ON DUPLICATE KEY UPDATE DATA_VALUE = pDATA_VALUE;
+END //
+
+CREATE PROCEDURE GET_ACCESS_CONTROL_DEVICES()
+BEGIN
+    SELECT idaccess_control_endpoints, address, name FROM access_control_endpoints ORDER BY idaccess_control_endpoints;
+END //
+
+-- Saves an endpoint by its address.
+CREATE PROCEDURE UPD_ACCESS_CONTROL_DEVICE(IN pAddress VARCHAR(255), IN pName VARCHAR(255))
+BEGIN
+    INSERT INTO access_control_endpoints (address, name) VALUES (pAddress, pName) ON DUPLICATE KEY UPDATE name = pName;
+END //
+
+CREATE PROCEDURE GET_ACCESS_CONTROL_MAPPINGS()
+BEGIN
+    SELECT m.idaccess_control_mapping, m.server, d.NAME AS serverName, m.endpoint, e.name AS deviceName, e.address AS addressName,
+            m.localId, m.name AS mappingName
+        FROM access_control_mapping m
+        JOIN access_control_endpoints e ON e.idaccess_control_endpoints = m.endpoint
+        LEFT JOIN device_info d ON d.MAC = m.server
+        ORDER BY m.idaccess_control_mapping;
+END //
+
+CREATE PROCEDURE GET_SINGLE_ACCESS_CONTROL_MAPPING(IN pAddress VARCHAR(255))
+BEGIN
+    SELECT m.server, m.localId AS localid
+        FROM access_control_mapping m
+        JOIN access_control_endpoints e ON e.idaccess_control_endpoints = m.endpoint
+        WHERE e.address = pAddress;
+END //
+
+CREATE PROCEDURE GET_MAPPED_ENDPOINTS()
+BEGIN
+    SELECT DISTINCT endpoint FROM access_control_mapping ORDER BY endpoint;
+END //
+
+CREATE PROCEDURE INS_ACCESS_CONTROL_MAPPING(IN pEndpoint INT)
+BEGIN
+    INSERT INTO access_control_mapping (endpoint) VALUES (pEndpoint);
+END //
+
+CREATE PROCEDURE UPD_ACCESS_CONTROL_MAPPING(IN pId INT, IN pName VARCHAR(255), IN pServer VARCHAR(64), IN pLocalId INT)
+BEGIN
+    UPDATE access_control_mapping SET name = pName, server = pServer, localId = pLocalId WHERE idaccess_control_mapping = pId;
+END //
+
+CREATE PROCEDURE DEL_MAPPING_BY_ENDPOINT(IN pEndpoint INT)
+BEGIN
+    DELETE FROM access_control_mapping WHERE endpoint = pEndpoint;
+END //
+
+CREATE PROCEDURE UPD_FILTER_SENSOR_MAPPING(IN pidx INT, IN pname VARCHAR(255), IN pfilter VARCHAR(255), IN pserver VARCHAR(64), IN psensor INT)
+BEGIN
+    INSERT INTO filter_sensor (idx, name, filter, server, sensor) VALUES (pidx, pname, pfilter, pserver, psensor)
+        ON DUPLICATE KEY UPDATE name = pname, filter = pfilter, server = pserver, sensor = psensor;
+END //
+
+CREATE PROCEDURE GET_FILTER_SENSORS()
+BEGIN
+    SELECT idx, name, filter, server, sensor FROM filter_sensor ORDER BY idx;
 END //
 
 -- Each device that has open alarms, with its highest alarm level.
