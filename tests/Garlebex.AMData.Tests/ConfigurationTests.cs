@@ -9,11 +9,6 @@ namespace Garlebex.AMData.Tests
     {
         private static readonly string[] DeviceColumns = { "@pMAC", "@pHOST", "@pPORT", "@pNAME", "@pTYPE", "@pUSER_IDX", "@pSTREAM_TYPE", "@pMAX_FSIZE", "@pPING_INTERVAL", "@pINCLUDE_IN_DEVICE", "@pLOCKED", "@pLOCK_TICK", "@pISNEW" };
 
-        private static string[] Column(DataTable table, string column)
-        {
-            return table.Rows.Cast<DataRow>().Select(row => Convert.ToString(row[column])).ToArray();
-        }
-
         private static DataTable Devices(params string[] macs)
         {
             return Table(DeviceColumns, macs.Select(mac => new object[] { mac, "10.1.0.1", 8080, "camera " + mac, 2, "1", 1, 1024, 30, true, false, 0, null }).ToArray());

@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using Garlebex.DataAccess.DALFactory;
 using Garlebex.DataAccess.IDAL;
 using Xunit;
@@ -46,6 +48,14 @@ namespace Garlebex.AMData.Tests
                 table.Rows.Add(row);
             }
             return table;
+        }
+
+        /// <summary>
+        /// The values of one column, as text, row by row.
+        /// </summary>
+        protected static string[] Column(DataTable table, string column)
+        {
+            return table.Rows.Cast<DataRow>().Select(row => Convert.ToString(row[column])).ToArray();
         }
 
         /// <summary>

@@ -11,11 +11,6 @@ namespace Garlebex.AMData.Tests
     {
         private static readonly string[] CameraColumns = { "@pPRIMARY_SERVER", "@pPRIMARY_CAMERA", "@pMATRIX_ID", "@pNAME", "@pSECONDARY_SERVER", "@pSECONDARY_CAMERA" };
 
-        private static string[] Names(DataTable table)
-        {
-            return table.Rows.Cast<DataRow>().Select(row => Convert.ToString(row["NAME"])).ToArray();
-        }
-
         [Fact]
         public void CameraMappings_AreWrittenListedBySearchTypeAndDeleted()
         {
@@ -24,14 +19,14 @@ namespace Garlebex.AMData.Tests
                 new object[] { "mac-a", 2, 7, "garage", null, null },
                 new object[] { "mac-c", 1, 8, "gate", "mac-b", 4 })));
 
-            Assert.Equal(new[] { "lobby", "garage", "gate" }, Names(AlarmInfoManager.GetCameraMappings(0)));
-            Assert.Equal(new[] { "lobby", "gate" }, Names(AlarmInfoManager.GetCameraMappings(1)));
-            Assert.Equal(new[] { "garage", "gate" }, Names(AlarmInfoManager.GetCameraMappings(2)));
+            Assert.Equal(new[] { "lobby", "garage", "gate" }, Column(AlarmInfoManager.GetCameraMappings(0), "NAME"));
+            Assert.Equal(new[] { "lobby", "gate" }, Column(AlarmInfoManager.GetCameraMappings(1), "NAME"));
+            Assert.Equal(new[] { "garage", "gate" }, Column(AlarmInfoManager.GetCameraMappings(2), "NAME"));
             DataRow lobby = AlarmInfoManager.GetSingleCameraMapping("mac-a", 1).Rows[0];
             Assert.Equal(("mac-b", 3), ((string)lobby["SECONDARY_SERVER"], Convert.ToInt32(lobby["SECONDARY_CAMERA"])));
 
             Assert.True(AlarmInfoManager.DeleteCameraMappings(Table(new[] { "@pPRIMARY_SERVER", "@pPRIMARY_CAMERA" }, new object[] { "mac-a", 1 }, new object[] { "mac-c", 1 })));
-            Assert.Equal(new[] { "garage" }, Names(AlarmInfoManager.GetCameraMappings(0)));
+            Assert.Equal(new[] { "garage" }, Column(AlarmInfoManager.GetCameraMappings(0), "NAME"));
         }
 
         [Fact]

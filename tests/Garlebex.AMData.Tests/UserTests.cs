@@ -11,11 +11,6 @@ namespace Garlebex.AMData.Tests
     {
         private static readonly string[] UserColumns = { "@pIDX", "@pUSER_ID", "@pPASSWORD", "@pFULL_NAME", "@pEMAIL", "@pENABLED", "@pBELONG_GROUPS", "@pCARRIER_KEY", "@pPHONE" };
 
-        private static string[] Column(DataTable table, string column)
-        {
-            return table.Rows.Cast<DataRow>().Select(row => Convert.ToString(row[column])).ToArray();
-        }
-
         [Fact]
         public void Users_AreCreatedReadUpdatedAndDeleted()
         {
