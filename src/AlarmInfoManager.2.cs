@@ -903,9 +903,9 @@ namespace Garlebex.AMData
                         
                         if (objTemp != null)
                         {
-                            // The value is parsed from its string form using the current culture,
+                            // The value is converted as it came, fractions of a second included,
                             // then packed with its Kind into a long.
-                            value = DateTime.Parse(objTemp.ToString()).ToBinary();
+                            value = Convert.ToDateTime(objTemp).ToBinary();
                         }                      
                     }
                     catch (Exception ex)

@@ -481,11 +481,12 @@ namespace Garlebex.AMData
                 {
                     try
                     {
-                        // The cutoff is written into the SQL text, so this fixed 24-hour,
-                        // invariant-style pattern decides how the server parses it. For example, 5
-                        // March 2013 at 2:07:09 PM becomes "2013-03-05 14:07:09". The comparison
-                        // is strict, so rows stamped exactly at the cutoff are kept.
-                        string dateString = endDate.ToString("yyyy-MM-dd HH:mm:ss");
+                        // The cutoff is written into the SQL text, so this fixed 24-hour pattern,
+                        // in the invariant culture's Gregorian calendar and separators, decides how
+                        // the server parses it. For example, 5 March 2013 at 2:07:09 PM becomes
+                        // "2013-03-05 14:07:09". The comparison is strict, so rows stamped exactly
+                        // at the cutoff are kept.
+                        string dateString = endDate.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                         string sqlText1 = string.Format("delete from alarm_info where OCCUR_AT < '{0}'; ", dateString);
                         string sqlText2 = string.Format("delete from alarm_attachment where UPDATED_AT < '{0}'", dateString);
                         visitor.Initialize();

@@ -941,7 +941,7 @@ namespace Garlebex.AMData {
                 using(IComDataVisitor comDataVisitor = VisitorFactory.CreateComDataVisitor()) {
                     comDataVisitor.Initialize();
                     comDataVisitor.OpenConnection();
-                    DbDataReader r= comDataVisitor.GetDataReader(sqlStatement);
+                    using DbDataReader r= comDataVisitor.GetDataReader(sqlStatement);
                     while (r.Read()) {
                         // The column value is unboxed as int and then narrowed to short. A column
                         // that arrives as another boxed type throws an exception here. In that

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -141,6 +142,19 @@ namespace Garlebex.AMData.Tests
             Assert.Equal(new[] { recent }, OpenAlarms());
             Assert.Empty(AlarmInfoManager.GetAlarmAttachment(old).Rows);
             Assert.Single(AlarmInfoManager.GetAlarmAttachment(recent).Rows);
+
+            // The cutoff keeps its Gregorian year under a culture with another calendar.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                Assert.True(AlarmInfoManager.DeleteAlarmInfos(cutoff));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal(new[] { recent }, OpenAlarms());
         }
 
         [Fact]
