@@ -428,7 +428,7 @@ namespace Garlebex.AMData
         /// </summary>
         public static List<string> GetAlarmGuidByIndeies(List<int> idies)
         {
-            List<string> guides = new List<string>();
+            List<string> guids = new List<string>();
             using (IComDataVisitor visitor = VisitorFactory.CreateComDataVisitor())
             {
                 if (visitor != null)
@@ -450,7 +450,7 @@ namespace Garlebex.AMData
 
                             object retValue = visitor.GetFirstValue(_cmdGetAlarmGuidByIdx);
                             if (retValue != null)
-                                guides.Add(retValue.ToString());
+                                guids.Add(retValue.ToString());
                         }
 
                     }
@@ -461,7 +461,7 @@ namespace Garlebex.AMData
                 }
             }
 
-            return guides;
+            return guids;
         }
 
         /// <summary>

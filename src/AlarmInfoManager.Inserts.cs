@@ -1088,9 +1088,9 @@ namespace Garlebex.AMData
                 if (comDataVisitor != null)
                 {
                     DbParameter paramIdx = null;
-                    DbParameter paramdFileName = null;
-                    DbParameter paramdPicture = null;
-                    DbParameter paramdUpdateBy = null;
+                    DbParameter paramFileName = null;
+                    DbParameter paramPicture = null;
+                    DbParameter paramUpdateBy = null;
 
                     try
                     {
@@ -1102,23 +1102,23 @@ namespace Garlebex.AMData
                         paramIdx.DbType = DbType.Int32;
                         comDataVisitor.ComCommand.Parameters.Add(paramIdx);
 
-                        paramdFileName = comDataVisitor.ComCommand.CreateParameter();
-                        paramdFileName.ParameterName = "@pFILENAME";
-                        paramdFileName.DbType = DbType.String;
-                        paramdFileName.Value = fileName;
-                        comDataVisitor.ComCommand.Parameters.Add(paramdFileName);
+                        paramFileName = comDataVisitor.ComCommand.CreateParameter();
+                        paramFileName.ParameterName = "@pFILENAME";
+                        paramFileName.DbType = DbType.String;
+                        paramFileName.Value = fileName;
+                        comDataVisitor.ComCommand.Parameters.Add(paramFileName);
 
-                        paramdPicture = comDataVisitor.ComCommand.CreateParameter();
-                        paramdPicture.ParameterName = "@pPICTURE";
-                        paramdPicture.DbType = DbType.Binary;
-                        paramdPicture.Value = picture;
-                        comDataVisitor.ComCommand.Parameters.Add(paramdPicture);
+                        paramPicture = comDataVisitor.ComCommand.CreateParameter();
+                        paramPicture.ParameterName = "@pPICTURE";
+                        paramPicture.DbType = DbType.Binary;
+                        paramPicture.Value = picture;
+                        comDataVisitor.ComCommand.Parameters.Add(paramPicture);
 
-                        paramdUpdateBy = comDataVisitor.ComCommand.CreateParameter();
-                        paramdUpdateBy.ParameterName = "@pUPDATED_BY";
-                        paramdUpdateBy.DbType = DbType.String;
-                        paramdUpdateBy.Value = updateBy;
-                        comDataVisitor.ComCommand.Parameters.Add(paramdUpdateBy);
+                        paramUpdateBy = comDataVisitor.ComCommand.CreateParameter();
+                        paramUpdateBy.ParameterName = "@pUPDATED_BY";
+                        paramUpdateBy.DbType = DbType.String;
+                        paramUpdateBy.Value = updateBy;
+                        comDataVisitor.ComCommand.Parameters.Add(paramUpdateBy);
 
                         comDataVisitor.OpenConnection();
 
@@ -1152,9 +1152,9 @@ namespace Garlebex.AMData
                     finally
                     {
                         paramIdx = null;
-                        paramdFileName = null;
-                        paramdPicture = null;
-                        paramdUpdateBy = null;
+                        paramFileName = null;
+                        paramPicture = null;
+                        paramUpdateBy = null;
                     }
                 }
 

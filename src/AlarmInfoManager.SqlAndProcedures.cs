@@ -625,7 +625,7 @@ namespace Garlebex.AMData
 
                         visitor.OpenConnection();
 
-                        int effected = 0;
+                        int affected = 0;
 
                         visitor.BeginTransaction();
 
@@ -638,12 +638,12 @@ namespace Garlebex.AMData
                                 visitor.ComCommand.Parameters[col.ColumnName].Value = row[col];
                             }
 
-                            effected += visitor.ExecuteSQL(_cmdDeleteProcedures);
+                            affected += visitor.ExecuteSQL(_cmdDeleteProcedures);
                         }
 
                         visitor.CommitTransaction();
 
-                        if (effected > 0)
+                        if (affected > 0)
                         {
                             retValue = true;
                         }
@@ -685,7 +685,7 @@ namespace Garlebex.AMData
 
                         visitor.OpenConnection();
 
-                        int effected = 0;
+                        int affected = 0;
 
                         visitor.BeginTransaction();
 
@@ -696,12 +696,12 @@ namespace Garlebex.AMData
                                 visitor.ComCommand.Parameters[col.ColumnName].Value = row[col];
                             }
 
-                            effected += visitor.ExecuteSQL(_cmdDeleteProcedureSteps);
+                            affected += visitor.ExecuteSQL(_cmdDeleteProcedureSteps);
                         }
 
                         visitor.CommitTransaction();
 
-                        if (effected > 0)
+                        if (affected > 0)
                         {
                             retValue = true;
                         }
@@ -774,7 +774,7 @@ namespace Garlebex.AMData
 
                     visitor.OpenConnection();
 
-                    int effected = 0;
+                    int affected = 0;
 
                     visitor.BeginTransaction();
                     Debug.WriteLine("Adding paramater in alarminfomanager updat procedures");
@@ -788,7 +788,7 @@ namespace Garlebex.AMData
                     // value on entry equals @pID.
                     visitor.ComCommand.Parameters["@pOUT_ID"].Value = visitor.ComCommand.Parameters["@pID"].Value;
 
-                    effected += visitor.ExecuteSQL(_cmdUpdateProcedures);
+                    affected += visitor.ExecuteSQL(_cmdUpdateProcedures);
 
                     visitor.CommitTransaction();
 
@@ -797,7 +797,7 @@ namespace Garlebex.AMData
                     // returned.
                     procId = (int)(visitor.ComCommand.Parameters["@pOUT_ID"].Value);
 
-                    if (effected > 0)
+                    if (affected > 0)
                     {
                         retValue = true;
                     }
@@ -870,7 +870,7 @@ namespace Garlebex.AMData
 
                     visitor.OpenConnection();
 
-                    int effected = 0;
+                    int affected = 0;
 
                     visitor.BeginTransaction();
 
@@ -882,13 +882,13 @@ namespace Garlebex.AMData
 
                     visitor.ComCommand.Parameters["@pOUT_ID"].Value = visitor.ComCommand.Parameters["@pID"].Value;
 
-                    effected += visitor.ExecuteSQL(_cmdUpdateProcedureSteps);
+                    affected += visitor.ExecuteSQL(_cmdUpdateProcedureSteps);
 
                     visitor.CommitTransaction();
 
                     stepId = (int)(visitor.ComCommand.Parameters["@pOUT_ID"].Value);
 
-                    if (effected > 0)
+                    if (affected > 0)
                     {
                         retValue = true;
                     }
@@ -954,7 +954,7 @@ namespace Garlebex.AMData
 
                     visitor.OpenConnection();
 
-                    int effected = 0;
+                    int affected = 0;
 
                     visitor.BeginTransaction();
 
@@ -966,14 +966,14 @@ namespace Garlebex.AMData
 
                     visitor.ComCommand.Parameters["@pOUT_ID"].Value = visitor.ComCommand.Parameters["@pID"].Value;
 
-                    effected += visitor.ExecuteSQL(_cmdUpdateLocation);
+                    affected += visitor.ExecuteSQL(_cmdUpdateLocation);
 
                     visitor.CommitTransaction();
 
                     retValue = (int)(visitor.ComCommand.Parameters["@pOUT_ID"].Value);
 
 
-                    if (effected <= 0)
+                    if (affected <= 0)
                     {
                         retValue = -1;
                     }

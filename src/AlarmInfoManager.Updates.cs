@@ -75,9 +75,9 @@ namespace Garlebex.AMData
                     // transaction begins only after the connection is open.
                     dataVisitor.OpenConnection();
 
-                    int categoryRowCount = 0;
+                    int affectedRowCount = 0;
                     dataVisitor.BeginTransaction();
-                    Dictionary<string, List<PKey>> devicesString;
+                    Dictionary<string, List<PKey>> devicePermissions;
                     // The same procedure is used for two kinds of rows per entry. An empty
                     // @_DeviceId marks the action-permission row, and a non-empty one marks a
                     // device-permission row.
@@ -95,14 +95,14 @@ namespace Garlebex.AMData
                         dataVisitor.ComCommand.Parameters["@_Permission"].Value = SerializeProvider.Current.JsonSerialize<Dictionary<string, bool>>(permission.Actions);
                         dataVisitor.ComCommand.Parameters["@_IsAdUser"].Value = isAdUser;
                         dataVisitor.ComCommand.Parameters["@_IsGroup"].Value = isGroup;
-                        categoryRowCount += dataVisitor.ExecuteSQL(UPD_UserPermission_Save);
+                        affectedRowCount += dataVisitor.ExecuteSQL(_cmdUpdatePermissionSave);
 
                         // Save each user's device permission list
-                        devicesString = permission.GetDevicesString();
+                        devicePermissions = permission.GetDevicesString();
 
                         // Each key becomes its own row, holding that device's PKey list serialized
                         // as JSON. An entry with no devices writes only the action row.
-                        foreach (var item in devicesString)
+                        foreach (var item in devicePermissions)
                         {
                             // All five values are reassigned on every pass, including the ones
                             // that do not change, so the row never depends on what the previous
@@ -112,12 +112,12 @@ namespace Garlebex.AMData
                             dataVisitor.ComCommand.Parameters["@_Permission"].Value = SerializeProvider.Current.JsonSerialize<List<PKey>>(item.Value);
                             dataVisitor.ComCommand.Parameters["@_IsAdUser"].Value = isAdUser;
                             dataVisitor.ComCommand.Parameters["@_IsGroup"].Value = isGroup;
-                            categoryRowCount += dataVisitor.ExecuteSQL(UPD_UserPermission_Save);
+                            affectedRowCount += dataVisitor.ExecuteSQL(_cmdUpdatePermissionSave);
                         }
                     }
 
                     // Update Date At
-                    categoryRowCount += AlarmInfoManager.UpdateUsersUpdatedAt(dataVisitor);
+                    affectedRowCount += AlarmInfoManager.UpdateUsersUpdatedAt(dataVisitor);
 
                     // The timestamp is committed together with the permissions. A reader that sees
                     // the new time will therefore also see the new permissions.
@@ -125,7 +125,7 @@ namespace Garlebex.AMData
 
                     // A commit that touched zero rows still counts as failure and does not trigger
                     // a reload.
-                    if (categoryRowCount > 0)
+                    if (affectedRowCount > 0)
                     {
                         ret = true;
                         // The cache is flagged for reload only after a successful commit. A
@@ -172,9 +172,9 @@ namespace Garlebex.AMData
             param.Value = BitConverter.GetBytes(DateTime.Now.ToFileTime());
             dataVisitor.ComCommand.Parameters.Add(param);
 
-            int categoryRowCount = dataVisitor.ExecuteSQL(_cmdUpdateSimpleData);
+            int affectedRowCount = dataVisitor.ExecuteSQL(_cmdUpdateSimpleData);
 
-            return categoryRowCount;
+            return affectedRowCount;
         }
         #endregion
 
@@ -219,7 +219,7 @@ namespace Garlebex.AMData
 
                         dataVisitor.OpenConnection();
 
-                        int categoryRowCount = 0;
+                        int affectedRowCount = 0;
                         dataVisitor.BeginTransaction();
                         foreach (DataRow row in groupInfos.Rows)
                         {
@@ -234,14 +234,14 @@ namespace Garlebex.AMData
 
                             // The flag picks the procedure once per row. The same flag applies to
                             // the whole table.
-                            categoryRowCount += dataVisitor.ExecuteSQL(useActiveDirectory ? _cmdUpdateGroupAd : _cmdUpdateGroup);
+                            affectedRowCount += dataVisitor.ExecuteSQL(useActiveDirectory ? _cmdUpdateGroupAd : _cmdUpdateGroup);
                         }
 
                         dataVisitor.CommitTransaction();
 
                         // Returns true only when at least one row was affected in total. It does
                         // not show which rows were applied.
-                        if (categoryRowCount > 0)
+                        if (affectedRowCount > 0)
                         {
                             ret = true;
                         }
@@ -339,7 +339,7 @@ namespace Garlebex.AMData
 
                         dataVisitor.OpenConnection();
 
-                        int categoryRowCount = 0;
+                        int affectedRowCount = 0;
                         dataVisitor.BeginTransaction();
                         foreach (DataRow row in levelInfos.Rows)
                         {
@@ -351,12 +351,12 @@ namespace Garlebex.AMData
                                 dataVisitor.ComCommand.Parameters[column.ColumnName].Value = row[column];
                             }
 
-                            categoryRowCount += dataVisitor.ExecuteSQL(_cmdUpdateAlarmLevel);
+                            affectedRowCount += dataVisitor.ExecuteSQL(_cmdUpdateAlarmLevel);
                         }
 
                         dataVisitor.CommitTransaction();
 
-                        if (categoryRowCount > 0)
+                        if (affectedRowCount > 0)
                         {
                             ret = true;
                         }
@@ -410,7 +410,7 @@ namespace Garlebex.AMData
 
                         dataVisitor.OpenConnection();
 
-                        int categoryRowCount = 0;
+                        int affectedRowCount = 0;
                         dataVisitor.BeginTransaction();
                         foreach (DataRow row in typeInfos.Rows)
                         {
@@ -422,12 +422,12 @@ namespace Garlebex.AMData
                                 dataVisitor.ComCommand.Parameters[column.ColumnName].Value = row[column];
                             }
 
-                            categoryRowCount += dataVisitor.ExecuteSQL(_cmdUpdateAlarmType);
+                            affectedRowCount += dataVisitor.ExecuteSQL(_cmdUpdateAlarmType);
                         }
 
                         dataVisitor.CommitTransaction();
 
-                        if (categoryRowCount > 0)
+                        if (affectedRowCount > 0)
                         {
                             ret = true;
                         }
@@ -486,7 +486,7 @@ namespace Garlebex.AMData
 
                         dataVisitor.OpenConnection();
 
-                        int categoryRowCount = 0;
+                        int affectedRowCount = 0;
                         dataVisitor.BeginTransaction();
                         foreach (DataRow row in deviceTypes.Rows)
                         {
@@ -497,12 +497,12 @@ namespace Garlebex.AMData
                                 dataVisitor.ComCommand.Parameters[column.ColumnName].Value = row[column];
                             }
 
-                            categoryRowCount += dataVisitor.ExecuteSQL(_cmdUpdateDeviceType);
+                            affectedRowCount += dataVisitor.ExecuteSQL(_cmdUpdateDeviceType);
                         }
 
                         dataVisitor.CommitTransaction();
 
-                        if (categoryRowCount > 0)
+                        if (affectedRowCount > 0)
                         {
                             ret = true;
                         }
@@ -623,7 +623,7 @@ namespace Garlebex.AMData
                         
                         dataVisitor.OpenConnection();
 
-                        int categoryRowCount = 0;
+                        int affectedRowCount = 0;
                         dataVisitor.BeginTransaction();
                         foreach (DataRow row in deviceInfos.Rows)
                         {
@@ -647,12 +647,12 @@ namespace Garlebex.AMData
                                 // throws, and every row in the batch is rolled back.
                                 row["@pISNEW"] = Convert.ToBoolean(dataVisitor.ComCommand.Parameters["@pISNEW"].Value);
                             }
-                            categoryRowCount += r;
+                            affectedRowCount += r;
                         }
 
                         dataVisitor.CommitTransaction();
 
-                        if (categoryRowCount > 0)
+                        if (affectedRowCount > 0)
                         {
                             ret = true;
                         }
@@ -727,7 +727,7 @@ namespace Garlebex.AMData
 
                         dataVisitor.OpenConnection();
 
-                        int categoryRowCount = 0;
+                        int affectedRowCount = 0;
                         dataVisitor.BeginTransaction();
                         foreach (DataRow row in deviceInfos.Rows)
                         {
@@ -749,12 +749,12 @@ namespace Garlebex.AMData
                                 // makes the conversion throw and roll back the batch.
                                 row["@pISNEW"] = Convert.ToBoolean(dataVisitor.ComCommand.Parameters["@pISNEW"].Value);
                             }
-                            categoryRowCount += r;
+                            affectedRowCount += r;
                         }
 
                         dataVisitor.CommitTransaction();
 
-                        if (categoryRowCount > 0)
+                        if (affectedRowCount > 0)
                         {
                             ret = true;
                         }
@@ -861,7 +861,7 @@ namespace Garlebex.AMData
 
                         dataVisitor.OpenConnection();
 
-                        int categoryRowCount = 0;
+                        int affectedRowCount = 0;
                         dataVisitor.BeginTransaction();
                         foreach (DataRow row in additionalInfos.Rows)
                         {
@@ -872,12 +872,12 @@ namespace Garlebex.AMData
                                 dataVisitor.ComCommand.Parameters[column.ColumnName].Value = row[column];
                             }
 
-                            categoryRowCount += dataVisitor.ExecuteSQL(_cmdUpdateDeviceAdditional);
+                            affectedRowCount += dataVisitor.ExecuteSQL(_cmdUpdateDeviceAdditional);
                         }
 
                         dataVisitor.CommitTransaction();
 
-                        if (categoryRowCount > 0)
+                        if (affectedRowCount > 0)
                         {
                             ret = true;
                         }
@@ -927,17 +927,17 @@ namespace Garlebex.AMData
 
                         dataVisitor.OpenConnection();
 
-                        int categoryRowCount = 0;
+                        int affectedRowCount = 0;
                         dataVisitor.BeginTransaction();
 
                         // A single execution, so the transaction only gives rollback on failure.
                         // Zero affected rows, for example an unknown id, is not an error but
                         // yields false.
-                        categoryRowCount = dataVisitor.ExecuteSQL(_cmdDeleteLocation);
+                        affectedRowCount = dataVisitor.ExecuteSQL(_cmdDeleteLocation);
 
                         dataVisitor.CommitTransaction();
 
-                        if (categoryRowCount > 0)
+                        if (affectedRowCount > 0)
                         {
                             ret = true;
                         }
@@ -1026,16 +1026,16 @@ namespace Garlebex.AMData
 
                         dataVisitor.OpenConnection();
 
-                        int categoryRowCount = 0;
+                        int affectedRowCount = 0;
                         dataVisitor.BeginTransaction();
 
                         // Returns false when nothing was affected, which the caller cannot tell
                         // apart from a failure.
-                        categoryRowCount = dataVisitor.ExecuteSQL(_cmdUpdateDeviceContact);
+                        affectedRowCount = dataVisitor.ExecuteSQL(_cmdUpdateDeviceContact);
 
                         dataVisitor.CommitTransaction();
 
-                        if (categoryRowCount > 0)
+                        if (affectedRowCount > 0)
                         {
                             ret = true;
                         }
@@ -1081,16 +1081,16 @@ namespace Garlebex.AMData
 
                         dataVisitor.OpenConnection();
 
-                        int categoryRowCount = 0;
+                        int affectedRowCount = 0;
                         dataVisitor.BeginTransaction();
 
                         // An unknown MAC affects zero rows and returns false, the same result as
                         // an error.
-                        categoryRowCount = dataVisitor.ExecuteSQL(_cmdRemoveLocationId);
+                        affectedRowCount = dataVisitor.ExecuteSQL(_cmdRemoveLocationId);
 
                         dataVisitor.CommitTransaction();
 
-                        if (categoryRowCount > 0)
+                        if (affectedRowCount > 0)
                         {
                             ret = true;
                         }
@@ -1142,14 +1142,14 @@ namespace Garlebex.AMData
 
                         dataVisitor.OpenConnection();
 
-                        int categoryRowCount = 0;
+                        int affectedRowCount = 0;
                         dataVisitor.BeginTransaction();
 
-                        categoryRowCount = dataVisitor.ExecuteSQL(_cmdUpdateDeviceLocation);
+                        affectedRowCount = dataVisitor.ExecuteSQL(_cmdUpdateDeviceLocation);
 
                         dataVisitor.CommitTransaction();
 
-                        if (categoryRowCount > 0)
+                        if (affectedRowCount > 0)
                         {
                             ret = true;
                         }

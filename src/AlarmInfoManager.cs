@@ -463,7 +463,7 @@ namespace Garlebex.AMData {
         /// This name is passed as command text, so it must match the procedure's name in the
         /// database.
         /// </summary>
-        private const string UPD_UserPermission_Save = "UPD_Permission_Save";
+        private const string _cmdUpdatePermissionSave = "UPD_Permission_Save";
 
         /// <summary>
         /// 依預存程序名稱UPD_FILTER_SENSOR_MAPPING及相關參數來更新一筆濾波器對應的偵測器
@@ -805,14 +805,14 @@ namespace Garlebex.AMData {
                         // @LEVEL_ID bound.
                         Regex reg = new Regex(@"^(\+|-|\+#|-#)?(\d+)$", RegexOptions.IgnoreCase);
                         if(reg.IsMatch(strValue)) {
-                            Match regmtc = reg.Match(strValue);
+                            Match match = reg.Match(strValue);
                             parm = comDataVisitor.ComCommand.CreateParameter();
                             //參數註冊為警報層級條件
                             parm.ParameterName = "@LEVEL_ID";
                             //資料庫存放時為16位元整數型別
                             parm.DbType = DbType.Int16;
                             //警報層級值
-                            parm.Value = regmtc.Groups[2].Value;
+                            parm.Value = match.Groups[2].Value;
                             //將SQL指令所需參數加入
                             comDataVisitor.ComCommand.Parameters.Add(parm);
                         }
@@ -1149,14 +1149,14 @@ namespace Garlebex.AMData {
                         String strValue = condition["@LEVEL_ID"].ToString();
                         Regex reg = new Regex(@"^(\+|-|\+#|-#)?(\d+)$", RegexOptions.IgnoreCase);
                         if(reg.IsMatch(strValue)) {
-                            Match regmtc = reg.Match(strValue);
+                            Match match = reg.Match(strValue);
                             parm = comDataVisitor.ComCommand.CreateParameter();
                             //參數註冊為警報層級條件
                             parm.ParameterName = "@LEVEL_ID";
                             //資料庫存放時為16位元整數型別
                             parm.DbType = DbType.Int16;
                             //警報層級值
-                            parm.Value = regmtc.Groups[2].Value;
+                            parm.Value = match.Groups[2].Value;
                             //將SQL指令所需參數加入
                             comDataVisitor.ComCommand.Parameters.Add(parm);
                         }
@@ -1316,14 +1316,14 @@ namespace Garlebex.AMData {
                         // parameter.
                         Regex reg = new Regex(@"^(\+|-|\+#|-#|=)?(\d+)$", RegexOptions.IgnoreCase);
                         if(reg.IsMatch(strValue)) {
-                            Match regmtc = reg.Match(strValue);
+                            Match match = reg.Match(strValue);
                             parm = comDataVisitor.ComCommand.CreateParameter();
                             //參數註冊為警報層級條件
                             parm.ParameterName = "@LEVEL_ID";
                             //資料庫存放時為16位元整數型別
                             parm.DbType = DbType.Int16;
                             //警報層級值
-                            parm.Value = regmtc.Groups[2].Value;
+                            parm.Value = match.Groups[2].Value;
                             //將SQL指令所需參數加入
                             comDataVisitor.ComCommand.Parameters.Add(parm);
                         }
