@@ -126,7 +126,7 @@ namespace Garlebex.AMData
             {
                 if (dataVisitor != null)
                 {
-                    var prm = (System.Data.Common.DbParameter)null;
+                    DbParameter prm = null;
 
                     try
                     {
@@ -345,7 +345,7 @@ namespace Garlebex.AMData
             {
                 if (dataVisitor != null)
                 {
-                    var prm = (System.Data.Common.DbParameter)null;
+                    DbParameter prm = null;
 
                     try
                     {
@@ -443,7 +443,7 @@ namespace Garlebex.AMData
             {
                 if (dataVisitor != null)
                 {
-                    var prm = (System.Data.Common.DbParameter)null;
+                    DbParameter prm = null;
 
                     try
                     {
@@ -514,7 +514,7 @@ namespace Garlebex.AMData
             {
                 if (dataVisitor != null)
                 {
-                    var prm = (System.Data.Common.DbParameter)null;
+                    DbParameter prm = null;
 
                     try
                     {
@@ -556,7 +556,7 @@ namespace Garlebex.AMData
             {
                 if (dataVisitor != null)
                 {
-                    var prm = (System.Data.Common.DbParameter)null;
+                    DbParameter prm = null;
 
                     try
                     {
@@ -600,7 +600,7 @@ namespace Garlebex.AMData
             {
                 if (dataVisitor != null)
                 {
-                    var prm = (System.Data.Common.DbParameter)null;
+                    DbParameter prm = null;
                     try
                     {
                         dataVisitor.Initialize();
@@ -730,7 +730,7 @@ namespace Garlebex.AMData
             {
                 if (dataVisitor != null)
                 {
-                    var prm = (System.Data.Common.DbParameter)null;
+                    DbParameter prm = null;
 
                     try
                     {
@@ -771,7 +771,7 @@ namespace Garlebex.AMData
             {
                 if (dataVisitor != null)
                 {
-                    var prm = (System.Data.Common.DbParameter)null;
+                    DbParameter prm = null;
 
                     try
                     {
@@ -811,7 +811,7 @@ namespace Garlebex.AMData
             {
                 if (dataVisitor != null)
                 {
-                    var prm = (System.Data.Common.DbParameter)null;
+                    DbParameter prm = null;
                     try
                     {
                         dataVisitor.Initialize();
@@ -1014,7 +1014,7 @@ namespace Garlebex.AMData
             {
                 if (dataVisitor != null)
                 {
-                    var prm = (System.Data.Common.DbParameter)null;
+                    DbParameter prm = null;
 
                     try
                     {
@@ -1055,7 +1055,7 @@ namespace Garlebex.AMData
             {
                 if (dataVisitor != null)
                 {
-                    var prm = (System.Data.Common.DbParameter)null;
+                    DbParameter prm = null;
 
                     try
                     {
@@ -1097,7 +1097,7 @@ namespace Garlebex.AMData
             {
                 if (dataVisitor != null)
                 {
-                    var prm = (System.Data.Common.DbParameter)null;
+                    DbParameter prm = null;
 
                     try
                     {

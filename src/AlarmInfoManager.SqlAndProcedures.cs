@@ -395,10 +395,9 @@ namespace Garlebex.AMData
             {
                 if (condition.ContainsKey("CLOSED_AT"))
                 {
-                    object obj = condition["CLOSED_AT"];
                     // CLOSED_AT uses mode 1: the dictionary value, not the key, supplies the IS
                     // operand. Append is used because the format already ends in a line break.
-                    sb.Append(AnalyseCondition("    AND alarm_info.CLOSED_AT IS {0}\r\n", obj, 1));
+                    sb.Append(AnalyseCondition("    AND alarm_info.CLOSED_AT IS {0}\r\n", condition["CLOSED_AT"], 1));
                 }
                 if (condition.ContainsKey("ACKNOWLEDGED_AT"))
                 {
@@ -406,40 +405,33 @@ namespace Garlebex.AMData
                 }
                 if (condition.ContainsKey("@TYPE_ID"))
                 {
-                    object obj = condition["@TYPE_ID"];
-                    sb.AppendLine(AnalyseCondition("    AND alarm_info.TYPE {0} @TYPE_ID", obj, 0));
+                    sb.AppendLine(AnalyseCondition("    AND alarm_info.TYPE {0} @TYPE_ID", condition["@TYPE_ID"], 0));
                 }
                 if (condition.ContainsKey("@LEVEL_ID"))
                 {
-                    object obj = condition["@LEVEL_ID"];
-                    sb.AppendLine(AnalyseCondition("    AND alarm_info.LEVEL {0} @LEVEL_ID", obj, 0));
+                    sb.AppendLine(AnalyseCondition("    AND alarm_info.LEVEL {0} @LEVEL_ID", condition["@LEVEL_ID"], 0));
                 }
                 if (condition.ContainsKey("@DEVICE_MAC"))
                 {
-                    object obj = condition["@DEVICE_MAC"];
-                    sb.AppendLine(AnalyseCondition("    AND alarm_info.DEVICE {0} @DEVICE_MAC", obj, 0));
+                    sb.AppendLine(AnalyseCondition("    AND alarm_info.DEVICE {0} @DEVICE_MAC", condition["@DEVICE_MAC"], 0));
                 }
                 if (condition.ContainsKey("@CAMERA"))
                 {
-                    object obj = condition["@CAMERA"];
-                    sb.AppendLine(AnalyseCondition("    AND alarm_info.CAMERA {0} @CAMERA", obj, 0));
+                    sb.AppendLine(AnalyseCondition("    AND alarm_info.CAMERA {0} @CAMERA", condition["@CAMERA"], 0));
                 }
                 if (condition.ContainsKey("@PID"))
                 {
-                    object obj = condition["@PID"];
-                    sb.AppendLine(AnalyseCondition("    AND alarm_info.PID {0} @PID", obj, 0));
+                    sb.AppendLine(AnalyseCondition("    AND alarm_info.PID {0} @PID", condition["@PID"], 0));
                 }
                 if (condition.ContainsKey("@USER"))
                 {
-                    object obj = condition["@USER"];
-                    sb.AppendLine(AnalyseCondition("    AND IFNULL(alarm_info.USER, '') {0} @USER", obj, 0));
+                    sb.AppendLine(AnalyseCondition("    AND IFNULL(alarm_info.USER, '') {0} @USER", condition["@USER"], 0));
                 }
                 if (condition.ContainsKey("@CONTAINING"))
                 {
-                    object obj = condition["@CONTAINING"];
                     // The format has no {0}, so the chosen operator is ignored and LIKE is always
                     // used. The clause still appears only when the value is a dictionary.
-                    sb.AppendLine(AnalyseCondition("    AND alarm_info.DESCRIPTION LIKE @CONTAINING", obj, 0));
+                    sb.AppendLine(AnalyseCondition("    AND alarm_info.DESCRIPTION LIKE @CONTAINING", condition["@CONTAINING"], 0));
                 }
                 if (condition.ContainsKey("@TIME_ST"))
                 {
@@ -599,7 +591,7 @@ namespace Garlebex.AMData
 
         #endregion
 
-        #region SQL
+        #region Procedures and locations
 
         public static bool DeleteProcedures(DataTable deletedProcedures)
         {

@@ -172,9 +172,7 @@ namespace Garlebex.AMData
             param.Value = BitConverter.GetBytes(DateTime.Now.ToFileTime());
             dataVisitor.ComCommand.Parameters.Add(param);
 
-            int affectedRowCount = dataVisitor.ExecuteSQL(_cmdUpdateSimpleData);
-
-            return affectedRowCount;
+            return dataVisitor.ExecuteSQL(_cmdUpdateSimpleData);
         }
         #endregion
 
